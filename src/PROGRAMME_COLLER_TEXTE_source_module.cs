@@ -187,10 +187,10 @@ namespace DAO_DATA_ACCES
                 line = streamReader.ReadLine();
                 while (line != null)
                 {
-                    texte = line.Split(key);
+                    texte = line.Split(key, 3);
                     // Each line must contain at least two ';' separators or the index access
-                    // throws. A ';' inside the pasted text splits into extra fields, and
-                    // everything after the third is dropped.
+                    // throws. The split stops at the third field, so a ';' inside the pasted
+                    // text stays in it.
                     listeRaccourci.Add(new Raccourci(texte[0], texte[1], texte[2]));
                     line = streamReader.ReadLine();
 
@@ -213,9 +213,9 @@ namespace DAO_DATA_ACCES
                 line = streamReader.ReadLine();
                 while (line != null)
                 {
-                    texte = line.Split(key);
+                    texte = line.Split(key, 3);
                     // Same format rule as the single-argument overload: index;name;text, with no
-                    // ';' allowed inside the name or the text.
+                    // ';' allowed inside the name.
                     listeRaccourci.Add(new Raccourci(texte[0], texte[1], texte[2]));
                     line = streamReader.ReadLine();
 
@@ -278,6 +278,7 @@ namespace DAO_DATA_ACCES
             // Contexts is a bit mask of where the item appears; callers pass 4, 16 or 32, each a
             // single flag.
             key.SetValue("Contexts", context);
+            key.Close();
         }
 
 
@@ -308,9 +309,9 @@ namespace DAO_DATA_ACCES
              // folder first.
              using (StreamWriter outputFile = new StreamWriter(Chemin_stockage_fichierHTML + @"\" + nomScript, true))
             {
-                // The text is placed inside a double-quoted JavaScript string with no escaping, so
-                // a '"', a '\' or a line break in it changes or breaks the generated script.
-                outputFile.WriteLine("<SCRIPT LANGUAGE=\"JavaScript\">  var oWindow = window.external.menuArguments; var parentwin = external.menuArguments; var doc = parentwin.document; var sel = doc.selection; var rng = sel.createRange(); var str = new String(rng.text);rng.text =\"" + Mot_a_coller + "\";</script>");
+                // The text is placed inside a double-quoted JavaScript string, so its '\', '"' and
+                // line breaks are escaped.
+                outputFile.WriteLine("<SCRIPT LANGUAGE=\"JavaScript\">  var oWindow = window.external.menuArguments; var parentwin = external.menuArguments; var doc = parentwin.document; var sel = doc.selection; var rng = sel.createRange(); var str = new String(rng.text);rng.text =\"" + Mot_a_coller.Replace("\\", "\\\\").Replace("\"", "\\\"").Replace("\r", "\\r").Replace("\n", "\\n") + "\";</script>");
             
              }
 
@@ -318,14 +319,13 @@ namespace DAO_DATA_ACCES
 
         private void EnregistreFichier_RechercheTexteSelect(string chaineMoteurDeRecherche,  string nomScript)
         {
-            // Also appends; saving under an existing script name without deleting it first adds a
-            // second script block to the file.
-            using (StreamWriter outputFile = new StreamWriter(Chemin_stockage_fichierHTML2 + @"\" + nomScript, true))
+            // Overwrites, so saving again under an existing script name replaces its script.
+            using (StreamWriter outputFile = new StreamWriter(Chemin_stockage_fichierHTML2 + @"\" + nomScript, false))
             { 
-                // The search string is written as a quoted literal and the selected text is
-                // appended to it, so it must end where the query goes; for example "…?q=" followed
-                // by the selection "abc" opens "…?q=abc".
-                outputFile.WriteLine("<SCRIPT LANGUAGE=\"JavaScript\">var a=window.external.menuArguments.document.selection.createRange().text ;window.open(" + "\"" + chaineMoteurDeRecherche + "\"" + " + "+"a);  </script>");
+                // The search string is written as a quoted literal and the URL-encoded selected text
+                // is appended to it, so it must end where the query goes; for example "…?q=" followed
+                // by the selection "a&b" opens "…?q=a%26b".
+                outputFile.WriteLine("<SCRIPT LANGUAGE=\"JavaScript\">var a=window.external.menuArguments.document.selection.createRange().text ;window.open(" + "\"" + chaineMoteurDeRecherche + "\"" + " + "+"encodeURIComponent(a));  </script>");
             }
 
 

@@ -45,7 +45,8 @@ namespace DAO_DATA_ACCES.Tests
             List<Raccourci> liste = new List<Raccourci>();
             for (int i = 0; i < noms.Length; i++)
             {
-                liste.Add(new Raccourci((i + 1).ToString(), prefixe + noms[i], "texte " + noms[i]));
+                // The ';' in each text must come back whole from the backup file.
+                liste.Add(new Raccourci((i + 1).ToString(), prefixe + noms[i], "texte; " + noms[i]));
             }
             return liste;
         }
@@ -71,9 +72,12 @@ namespace DAO_DATA_ACCES.Tests
             string script = dossier + @"\DossierScripts\Script2.htm";
             Assert.Equal(script, Valeur("2. " + prefixe + "b", ""));
             Assert.Equal(4, Valeur("2. " + prefixe + "b", "Contexts"));
-            Assert.Contains("rng.text =\"texte b\";", File.ReadAllText(script));
-            Assert.Equal(new[] { "1;" + prefixe + "a;texte a", "2;" + prefixe + "b;texte b" },
+            Assert.Contains("rng.text =\"texte; b\";", File.ReadAllText(script));
+            Assert.Equal(new[] { "1;" + prefixe + "a;texte; a", "2;" + prefixe + "b;texte; b" },
                 File.ReadAllLines(donnee.DonneCheminFichierSauvegarde()));
+
+            donnee.SauvegardeListe(new List<Raccourci> { new Raccourci("3", prefixe + "c", "dit \"oui\" C:\\x\r\nfin") });
+            Assert.Contains("rng.text =\"dit \\\"oui\\\" C:\\\\x\\r\\nfin\";", File.ReadAllText(dossier + @"\DossierScripts\Script3.htm"));
         }
 
         [Fact]
@@ -86,7 +90,7 @@ namespace DAO_DATA_ACCES.Tests
             new Donnee(dossier).LoadFileToList(ref lue);
 
             Assert.Single(lue);
-            Assert.Equal("1;" + prefixe + "a;texte a", lue[0].ToString());
+            Assert.Equal("1;" + prefixe + "a;texte; a", lue[0].ToString());
         }
 
         [Fact]
@@ -99,7 +103,7 @@ namespace DAO_DATA_ACCES.Tests
             List<Raccourci> lue = new List<Raccourci>();
             donnee.LoadFileToList(ref lue, export);
 
-            Assert.Equal(new[] { "1;" + prefixe + "a;texte a", "2;" + prefixe + "b;texte b" },
+            Assert.Equal(new[] { "1;" + prefixe + "a;texte; a", "2;" + prefixe + "b;texte; b" },
                 lue.ConvertAll(r => r.ToString()).ToArray());
         }
 
@@ -129,7 +133,7 @@ namespace DAO_DATA_ACCES.Tests
             Assert.False(File.Exists(dossier + @"\DossierScripts\Script2.htm"));
             string script = File.ReadAllText(dossier + @"\DossierScripts\Script1.htm");
             Assert.Equal(script.IndexOf("<SCRIPT"), script.LastIndexOf("<SCRIPT"));
-            Assert.Contains("texte c", script);
+            Assert.Contains("texte; c", script);
         }
 
         [Fact]
@@ -138,12 +142,14 @@ namespace DAO_DATA_ACCES.Tests
             Donnee donnee = new Donnee(dossier);
             string nom = prefixe + "recherche";
 
+            donnee.Sauvegarde_RechercheTexteSelect(nom, "http://ancien.test/?q=", "r.htm");
             donnee.Sauvegarde_RechercheTexteSelect(nom, "http://exemple.test/?q=", "r.htm");
 
             string script = dossier + @"\DossierScripts2\r.htm";
             Assert.Equal(script, Valeur(nom, ""));
             Assert.Equal(16, Valeur(nom, "Contexts"));
-            Assert.Contains("window.open(\"http://exemple.test/?q=\" + a);", File.ReadAllText(script));
+            Assert.DoesNotContain("ancien", File.ReadAllText(script));
+            Assert.Contains("window.open(\"http://exemple.test/?q=\" + encodeURIComponent(a));", File.ReadAllText(script));
             Assert.True(donnee.RechercheTexteSelectExiste(nom));
 
             donnee.Supprime_Sauvegarde_RechercheTexteSelect(nom, "r.htm");
