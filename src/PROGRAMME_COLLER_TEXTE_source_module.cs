@@ -139,29 +139,22 @@ namespace DAO_DATA_ACCES
         {
             chemincourant = CheminDeStockageFichier;
 
-            bool b = Directory.Exists(Chemin_stockage_Sauvegarde);
-            
-
-            if (!b)
+            if (!Directory.Exists(Chemin_stockage_Sauvegarde))
             {
                 Directory.CreateDirectory(Chemin_stockage_Sauvegarde);
             }
 
-            b = File.Exists(Chemin_stockage_Sauvegarde + @"\" + Nom_Fichier_Sauvegarde);
-
-            if (!b)
+            if (!File.Exists(Chemin_stockage_Sauvegarde + @"\" + Nom_Fichier_Sauvegarde))
             {
-                FileStream fs = File.Create(Chemin_stockage_Sauvegarde + @"\" + Nom_Fichier_Sauvegarde); fs.Close();
+                File.Create(Chemin_stockage_Sauvegarde + @"\" + Nom_Fichier_Sauvegarde).Close();
             }
 
-            b = Directory.Exists(Chemin_stockage_fichierHTML);
-            if (!b)
+            if (!Directory.Exists(Chemin_stockage_fichierHTML))
             {
                 Directory.CreateDirectory(Chemin_stockage_fichierHTML);
             }
 
-            b = Directory.Exists(Chemin_stockage_fichierHTML2);
-            if (!b)
+            if (!Directory.Exists(Chemin_stockage_fichierHTML2))
             {
                 Directory.CreateDirectory(Chemin_stockage_fichierHTML2);
             }
